@@ -29,6 +29,7 @@ namespace EASYKASIR
         {
             InitializeComponent();
 
+            DependencyService.Register<Services.MockDataStore>();
             // The app always opens on the login screen.
             MainPage = new LoginPage();
         }

@@ -1,13 +1,5 @@
 namespace EASYKASIR.Models
 {
-    /// <summary>
-    /// Pages reachable from the home menu.
-    /// </summary>
-    public enum MenuItemType
-    {
-        Penjualan,
-        Cart
-    }
     public class HomeMenuItem
     {
         public MenuItemType Id { get; set; }

@@ -48,7 +48,7 @@ namespace EASYKASIR.ViewModels
             App.Log($"Adding Item: {saleItem.ItemName}");
             // Adds exactly one unit; the total and stock warning are recomputed afterwards so they
             // match the stored cart.
-            App.SalesDB.add_item(saleItem, 1);
+            App.SalesDB.add_item(saleItem, 1, 0);
             TotalOnCart = App.SalesDB.get_total();
             triggerStockCheck();
         }
