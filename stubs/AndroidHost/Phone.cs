@@ -30,6 +30,7 @@ namespace AndroidHost
         readonly object printLock = new object();
         Page shown;
         object question;
+        string lastPrinted;
 
         Phone(MainThread main, TextWriter output)
         {
@@ -64,7 +65,11 @@ namespace AndroidHost
 
         public void Print(string text)
         {
-            lock (printLock) output.WriteLine(text);
+            lock (printLock)
+            {
+                output.WriteLine(text);
+                lastPrinted = text;
+            }
         }
 
         public bool Waiting => question != null;
@@ -225,7 +230,14 @@ namespace AndroidHost
             if (group != null) yield return group;
         }
 
-        public void PrintScreen() => Print(Render());
+        /// <summary>
+        /// Prints the screen unless it is what was printed last.
+        /// </summary>
+        public void PrintScreen()
+        {
+            var screen = Render();
+            if (screen != lastPrinted) Print(screen);
+        }
 
         /// <summary>
         /// Takes one typed line: the answer to an open alert or prompt, else a command.
