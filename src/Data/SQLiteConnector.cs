@@ -14,8 +14,7 @@ namespace EASYKASIR.Data
     {
         public SQLiteConnection GetConnection()
         {
-            var folder = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
-            Directory.CreateDirectory(folder);
+            var folder = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create);
             return new SQLiteConnection(Path.Combine(folder, "EASYKASIR.db3"));
         }
     }
