@@ -71,6 +71,7 @@ namespace EASYKASIR.Tests
             phone.Do("select 2", "3");
             Assert.Contains("[prompt] Teh Manis", phone.Since(mark));
             Assert.Equal(3, InCart(2));
+            Assert.Contains("<Bayar (Total: Rp 15,000)>", phone.Phone.Render());
 
             var stock = Item(3).quantity;
             mark = phone.Mark;
@@ -79,6 +80,7 @@ namespace EASYKASIR.Tests
             Assert.Equal(0, InCart(3));
             phone.Do("select 3", (stock + 1).ToString("0"), "OK");
             Assert.Equal(stock + 1, InCart(3));
+            Assert.Contains("Order Item Nasi Goreng", phone.Phone.Render());
         }
 
         [Fact]

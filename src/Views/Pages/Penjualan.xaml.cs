@@ -111,6 +111,7 @@ namespace EASYKASIR.Views.Pages
                     // The "#,##" format prints an empty string for a zero total, so an empty cart
                     // shows a blank checkout label.
                     viewModel.TotalOnCart = App.SalesDB.get_total(null).ToString("#,##");
+                    viewModel.TriggerItemReload();
                 }
                 catch (Exception e2)
                 {
