@@ -92,7 +92,7 @@ namespace AndroidHost
             Print($"[prompt] {args.Title}: {args.Message} [{args.InitialValue}] ?");
         }
 
-        static Page Leaf(Page page, bool menu = false)
+        static Page Leaf(Page page)
         {
             while (true)
             {
@@ -100,7 +100,7 @@ namespace AndroidHost
                 if (page is FlyoutPage flyout)
                 {
                     flyout.Flyout.IsPlatformEnabled = true;
-                    page = menu || flyout.IsPresented ? flyout.Flyout : flyout.Detail;
+                    page = flyout.IsPresented ? flyout.Flyout : flyout.Detail;
                 }
                 else if (page is NavigationPage nav) page = nav.CurrentPage;
                 else return page;
@@ -285,8 +285,8 @@ namespace AndroidHost
 
         static (int row, string rest) RowOf(string rest)
         {
-            var words = rest.Split(' ', 2);
-            if (words.Length == 2 && int.TryParse(words[0], out int row)) return (row, words[1]);
+            var (first, after) = SplitName(rest);
+            if (after != "" && int.TryParse(first, out int row)) return (row, after);
             return (0, rest);
         }
 
@@ -324,7 +324,6 @@ namespace AndroidHost
                 case "menu":
                     if (Flyout == null) return "no menu on this page";
                     Flyout.IsPresented = true;
-                    CheckPage();
                     return null;
                 case "back":
                     var nav = Application.Current.MainPage.Navigation;
