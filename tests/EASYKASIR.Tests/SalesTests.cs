@@ -93,18 +93,25 @@ namespace EASYKASIR.Tests
             Assert.Equal(0, InCart(2));
             Assert.Contains("Rp 30,000", phone.Phone.Render());
             var stock = ServerStock(1);
+            var shelf = Item(1).quantity;
+            phone.Do($"type 1 txt_Qty {shelf:0}");
+            Assert.Contains($"Rp {shelf * 15000:#,##}", phone.Phone.Render());
+            phone.Do("tap 1 +");
+            Assert.Contains("melebihi stock", phone.Phone.Render());
             var mark = phone.Mark;
 
             phone.Do("type txt_Payment 50000", "tap Bayar");
             phone.WaitFor(() => phone.Since(mark).Contains("[alert]"));
 
             var number = int.Parse(Regex.Match(phone.Since(mark), @"No\. Penjualan: (\d+)").Groups[1].Value);
-            Assert.Equal(stock - 2, ServerStock(1));
+            phone.WaitFor(() => !phone.Phone.Render().Contains("melebihi stock"));
+            Assert.Contains("[txt_Payment: 0]", phone.Phone.Render());
+            Assert.Equal(stock - shelf - 1, ServerStock(1));
             Assert.Empty(phone.Run(() => App.SalesDB.SaleItems));
             using (var db = new SQLiteConnection(phone.DatabasePath))
             {
                 Assert.Equal(number, db.Find<Sale>(number).sale_id);
-                Assert.Equal(2, db.Table<SaleItem>().Where(i => i.sale_id == number).Single().quantity_purchased);
+                Assert.Equal(shelf + 1, db.Table<SaleItem>().Where(i => i.sale_id == number).Single().quantity_purchased);
                 Assert.Equal(50000, db.Table<Payment>().Where(p => p.sale_id == number).Single().payment_amount);
             }
         }

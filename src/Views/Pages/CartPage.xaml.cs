@@ -23,9 +23,14 @@ namespace EASYKASIR.Views.Pages
             viewModel.TotalOnCart = App.SalesDB.get_total();
         }
 
+        void txt_Qty_TextChanged(object sender, TextChangedEventArgs e)
+        {
+            viewModel.TotalOnCart = App.SalesDB.get_total();
+        }
+
         /// <summary>
-        /// Posts the cart as a cash sale; the cart is emptied only when the server gave a sale
-        /// number.
+        /// Posts the cart as a cash sale; only when the server gave a sale number does the screen
+        /// start afresh on the emptied cart.
         /// </summary>
         async void Bayar_Clicked(object sender, EventArgs e)
         {
@@ -35,6 +40,7 @@ namespace EASYKASIR.Views.Pages
             if (sale_id > 0)
             {
                 await DisplayAlert("Bayar", String.Format("Penjualan tersimpan. No. Penjualan: {0}", sale_id), "OK");
+                BindingContext = viewModel = new CartViewModel();
                 OnAppearing();
             }
             else
