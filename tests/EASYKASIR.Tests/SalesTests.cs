@@ -98,6 +98,7 @@ namespace EASYKASIR.Tests
             Assert.Contains($"Rp {shelf * 15000:#,##}", phone.Phone.Render());
             phone.Do("tap 1 +");
             Assert.Contains("melebihi stock", phone.Phone.Render());
+            phone.Do("type 1 txt_Qty 2");
             var mark = phone.Mark;
 
             phone.Do("type txt_Payment 50000", "tap Bayar");
@@ -106,12 +107,12 @@ namespace EASYKASIR.Tests
             var number = int.Parse(Regex.Match(phone.Since(mark), @"No\. Penjualan: (\d+)").Groups[1].Value);
             phone.WaitFor(() => !phone.Phone.Render().Contains("melebihi stock"));
             Assert.Contains("[txt_Payment: 0]", phone.Phone.Render());
-            Assert.Equal(stock - shelf - 1, ServerStock(1));
+            Assert.Equal(stock - 2, ServerStock(1));
             Assert.Empty(phone.Run(() => App.SalesDB.SaleItems));
             using (var db = new SQLiteConnection(phone.DatabasePath))
             {
                 Assert.Equal(number, db.Find<Sale>(number).sale_id);
-                Assert.Equal(shelf + 1, db.Table<SaleItem>().Where(i => i.sale_id == number).Single().quantity_purchased);
+                Assert.Equal(2, db.Table<SaleItem>().Where(i => i.sale_id == number).Single().quantity_purchased);
                 Assert.Equal(50000, db.Table<Payment>().Where(p => p.sale_id == number).Single().payment_amount);
             }
         }
