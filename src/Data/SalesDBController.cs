@@ -341,7 +341,7 @@ namespace EASYKASIR.Data
         /// <summary>
         /// Returns the server's sale id. It returns -1 when serialisation fails, the post throws,
         /// the response is null or its data is "-1". Local saving and the cart reset happen only
-        /// after a usable id.
+        /// after a usable id; that id is returned even when the local save fails.
         /// </summary>
         public async Task<int> complete_sale()
         {
@@ -387,12 +387,20 @@ namespace EASYKASIR.Data
                             App.Log("Saving Sale to local DB");
                             // The ids must be reassigned before saving so the local rows match the
                             // server. reset_sale must come last because it drops the lists being
-                            // saved.
-                            SaveSale(Active_Sale);
-                            App.Log("Saving Sale Items to local DB");
-                            SaveSaleItem(SaleItems);
-                            App.Log("Saving Payments to local DB");
-                            SavePayment(Payments);
+                            // saved. The server already holds the sale, so a failed local save is
+                            // logged and the cart is still reset, so a retry posts no second sale.
+                            try
+                            {
+                                SaveSale(Active_Sale);
+                                App.Log("Saving Sale Items to local DB");
+                                SaveSaleItem(SaleItems);
+                                App.Log("Saving Payments to local DB");
+                                SavePayment(Payments);
+                            }
+                            catch (Exception ex)
+                            {
+                                App.Log(string.Format("EXCEPTION CAUGHT: {0}\n{1}\n{2}", ex.Message, ex.InnerException, ex.StackTrace));
+                            }
                             reset_sale();
                             return sale_id;
                         }

@@ -1,9 +1,11 @@
+using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Text.RegularExpressions;
 using EASYKASIR.Models;
 using EASYKASIR.Views.Pages;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using SQLite;
 using Xunit;
 
@@ -129,6 +131,21 @@ namespace EASYKASIR.Tests
 
             Assert.Contains("[alert] Error: Penjualan tidak tersimpan", phone.Since(mark));
             Assert.Equal(1, InCart(1));
+        }
+
+        [Fact]
+        public void A_sale_the_server_took_ends_the_cart_even_when_the_local_save_fails()
+        {
+            phone.Do("tap Penjualan", "tap 2 + Tambah", "tap btn_checkout");
+            var next = (int)JObject.Parse(File.ReadAllText(Path.Combine(phone.Folder, "kasir.work.json")))["last_sale_id"] + 1;
+            phone.Run(() => App.SalesDB.SaveSale(new Sale { sale_id = next }));
+            var mark = phone.Mark;
+
+            phone.Do("tap Bayar");
+            phone.WaitFor(() => phone.Since(mark).Contains("[alert]"));
+
+            Assert.Contains($"No. Penjualan: {next}", phone.Since(mark));
+            Assert.Equal(0, InCart(2));
         }
 
         [Fact]
