@@ -242,7 +242,7 @@ namespace EASYKASIR
         /// </summary>
         static async Task DisplayAlertAsync()
         {
-            noIntershow = false;
+            noIntershow = true;
             await currentPage.DisplayAlert("Connection", "Device Lost connection", "OK");
             noIntershow = false;
         }

@@ -42,7 +42,7 @@ namespace EASYKASIR.Models
         /// <summary>
         /// Unit price times quantity with no discount applied, e.g. 2,500 × 3 gives "7,500".
         /// </summary>
-        public String Subtotal { get => (item_unit_price * quantity_purchased).ToString("#,##"); }
+        public String Subtotal { get => (item_unit_price * quantity_purchased).ToString("#,0"); }
 
         /// <summary>
         /// Each read queries the item table; GetItem returns null when the table is empty, which
@@ -52,7 +52,7 @@ namespace EASYKASIR.Models
 
         public string ItemNumber { get => App.ItemDB.GetItem(item_id).item_number; }
 
-        public string UnitPrice { get => item_unit_price.ToString("#,##"); }
+        public string UnitPrice { get => item_unit_price.ToString("#,0"); }
 
         public string Quantity
         {

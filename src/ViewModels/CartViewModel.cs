@@ -88,7 +88,7 @@ namespace EASYKASIR.ViewModels
             }
             catch (Exception ex)
             {
-                
+                App.Log(String.Format("EXCEPTION CAUGHT: {0}\n{1}\n{2}", ex.Message, ex.InnerException, ex.StackTrace));
             }
             finally
             {

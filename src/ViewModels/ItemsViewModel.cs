@@ -48,8 +48,9 @@ namespace EASYKASIR.ViewModels
                     Items.Add(item);
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                App.Log(String.Format("EXCEPTION CAUGHT: {0}\n{1}\n{2}", ex.Message, ex.InnerException, ex.StackTrace));
             }
             finally
             {

@@ -116,6 +116,7 @@ namespace EASYKASIR.Views.Pages
                 catch (Exception e2)
                 {
                     App.Log(String.Format("EXCEPTION CAUGHT: {0}\n{1}\n{2}", e2.Message, e2.InnerException, e2.StackTrace) );
+                    await DisplayAlert("ERROR", e2.Message, "OK");
                 }
 
             }
