@@ -442,8 +442,7 @@ namespace EASYKASIR.Data
         /// </summary>
         public int generateNewSaleID ()
         {
-            int newID_int = database.Table<Sale>().Count() + 1;
-            return newID_int;
+            return database.Table<Sale>().Count() + 1;
         }
 
         public int SaveSale(Sale sale)

@@ -53,7 +53,7 @@ namespace EASYKASIR.Models
         /// Group-separated whole number, e.g. 12500.75 gives "12,501"; the "#,##" pattern prints an
         /// empty string for zero.
         /// </summary>
-        public string unit_price_in_currency { get => Convert.ToDecimal( unit_price).ToString("#,##"); }
+        public string unit_price_in_currency { get => unit_price.ToString("#,##"); }
 
         
 

@@ -60,7 +60,7 @@ namespace EASYKASIR.Models
             // Blank input is treated as zero; non-numeric text throws from Convert.ToDecimal.
             set
             {
-                string valuestring = (value);
+                string valuestring = value;
 
                 if (valuestring == "") { valuestring = "0"; }
 
