@@ -143,7 +143,7 @@ namespace EASYKASIR.Data
         {
             lock (locker)
             {
-                { return database.Table<ItemKasir>().ToList(); }
+                return database.Table<ItemKasir>().ToList();
             }
         }
 

@@ -174,13 +174,13 @@ namespace EASYKASIR.Data
             if(index > -1)
             {
                 // continue to add quantity
-                App.Log(string.Format("Item is already inside cart. Adding quantity instead", qty, item.name));
+                App.Log("Item is already inside cart. Adding quantity instead");
                 SaleItems[index].quantity_purchased += qty;
                 App.Log(string.Format("New quantity = {0}", SaleItems[index].quantity_purchased));
             }
             else
             {
-                App.Log(string.Format("Item is new in cart.. creating new cart line item"));
+                App.Log("Item is new in cart.. creating new cart line item");
                 SaleItem new_saleline = new SaleItem();
                 // calculate id
                 new_saleline.sale_id = Active_Sale.sale_id;
@@ -197,7 +197,7 @@ namespace EASYKASIR.Data
                 new_saleline.item_location = 1;
                 new_saleline.print_option = 0;
 
-                App.Log(string.Format("Adding new item to cart"));
+                App.Log("Adding new item to cart");
                 SaleItems.Add(new_saleline);
                 App.Log(string.Format("Item added. Total item in cart: {0}", SaleItems.Count));
             }
@@ -216,14 +216,14 @@ namespace EASYKASIR.Data
             {
 
                 // continue to add quantity
-                App.Log(string.Format("Item is already inside cart. Adding quantity instead", qty, item.ItemName));
+                App.Log("Item is already inside cart. Adding quantity instead");
                 SaleItems[index].quantity_purchased += qty;
                 App.Log(string.Format("New quantity = {0}", SaleItems[index].quantity_purchased));
             }
             else
             {
 
-                App.Log(string.Format("Item is new in cart.. creating new cart line item"));
+                App.Log("Item is new in cart.. creating new cart line item");
                 // calculate id
                 item.sale_item_id = Active_Sale.sale_id.ToString() + "_" + item.item_id.ToString();
                 item.line = SaleItems.Count + 1;
@@ -231,7 +231,7 @@ namespace EASYKASIR.Data
                 item.discount_percent = discount;
                 item.item_location = 1;
                 item.print_option = 0;
-                App.Log(string.Format("Adding new item to cart"));
+                App.Log("Adding new item to cart");
                 SaleItems.Add(item);
                 App.Log(string.Format("Item added. Total item in cart: {0}", SaleItems.Count));
             }
@@ -248,13 +248,13 @@ namespace EASYKASIR.Data
             new_pay.payment_type = paymentMethod;
             new_pay.sale_id = Active_Sale.sale_id;
             new_pay.payment_id = "-1";
-            App.Log(string.Format("New Payment Created"));
+            App.Log("New Payment Created");
             if(Payments.Count > 0)
             {
                 Payments.Clear();
             }
             Payments.Add(new_pay);
-            App.Log(string.Format("New Payment Added"));
+            App.Log("New Payment Added");
         }
 
         public int FindItemIndexInCart(ItemKasir item)

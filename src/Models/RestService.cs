@@ -238,7 +238,7 @@ namespace EASYKASIR.Models
 
                 String output = response.Content.ReadAsStringAsync().Result;
 
-                App.Log(String.Format("Response received"));
+                App.Log("Response received");
 
                 API_Response api_response = JsonConvert.DeserializeObject<API_Response>(output);
 
